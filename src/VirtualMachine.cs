@@ -425,6 +425,13 @@ namespace VirtualMachine {
             }
         }
 
+        /// <summary>
+        /// загружает в стек ноль
+        /// </summary>
+        public void NOL() {
+            fStak.Push(0);
+        }
+
         public void NOP() {
         }
     }
