@@ -395,7 +395,7 @@ namespace VirtualMachine {
             if ( fStak.Count > 1 ) {
                 fAccumulator = (int)fStak.Pop();
                 int res = (int)fStak.Pop();
-                if ( fAccumulator / fAccumulator + res / res == 1 ) {
+                if ( fAccumulator > 0 ^ res > 0 ) {
                     res = 1;
                 }
                 else {
