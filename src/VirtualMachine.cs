@@ -344,7 +344,14 @@ namespace VirtualMachine {
         public void DIV() {
             if ( fStak.Count > 1 ) {
                 fAccumulator = (int)fStak.Pop();
-                fStak.Push((int)fStak.Pop() / fAccumulator);
+                if ( fAccumulator != 0 ) {
+                    fStak.Push((int)fStak.Pop() / fAccumulator);
+                }
+                else {
+                    MessageBox.Show(String.Format
+                                    ("Деление на ноль в строке {0}!",
+                                    NumCommand));
+                }
             }
             else {
                 MessageBox.Show(String.Format

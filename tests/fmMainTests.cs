@@ -156,12 +156,12 @@ namespace VirtualMachine {
         [Fact]
         public void ArithmeticCommands() {
             using ( Window w = new Window() ) {
-                w.Open("LIT 7", "LIT 2", "SUB", "STO 0", "LIT 7", "LIT 2", "DIV", "STO 1",
+                w.Open("LIT 9", "LIT 0", "DIV", "LIT 7", "LIT 2", "SUB", "STO 0", "LIT 7", "LIT 2", "DIV", "STO 1",
                     "LIT 3", "LIT 4", "MUL", "STO 2", "LIT 3", "LIT 4", "ADD", "STO 3");
                 w.Click("menuItem6");
                 Assert.Equal(new[] { "5", "3", "12", "7" }, w.Items("lbData").Take(4));
                 Assert.Equal("4", w.Text("tbAccumulator"));
-                Assert.Equal(new[] { Done }, w.Messages);
+                Assert.Equal(new[] { "Деление на ноль в строке 2!", Done }, w.Messages);
             }
         }
 
