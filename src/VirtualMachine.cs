@@ -182,7 +182,7 @@ namespace VirtualMachine {
             }
         }
         /// <summary>
-        /// если аккумулятор >st(0), то перейти на команду с номером Param
+        /// если аккумулятор <st(0), то перейти на команду с номером Param
         /// </summary>
         public void JLT( int Param ) {
             if ( fStak.Count > 1 ) {
@@ -205,7 +205,7 @@ namespace VirtualMachine {
             }
         }
         /// <summary>
-        /// если аккумулятор>=st(0), то перейти на команду с номером Param
+        /// если аккумулятор<=st(0), то перейти на команду с номером Param
         /// </summary>
         public void JLE( int Param ) {
             if ( fStak.Count > 1 ) {
@@ -228,7 +228,7 @@ namespace VirtualMachine {
             }
         }
         /// <summary>
-        /// если аккумулятор<st(0), то перейти на команду с номером Param
+        /// если аккумулятор>st(0), то перейти на команду с номером Param
         /// </summary>
         public void JGT( int Param ) {
             if ( fStak.Count > 1 ) {
@@ -251,7 +251,7 @@ namespace VirtualMachine {
             }
         }
         /// <summary>
-        /// если аккумулятор<=st(0), то перейти на команду с номером Param
+        /// если аккумулятор>=st(0), то перейти на команду с номером Param
         /// </summary>
         public void JGE( int Param ) {
             if ( fStak.Count > 1 ) {
