@@ -382,7 +382,7 @@ namespace VirtualMachine {
             lbCommand.SelectedIndex = vm.NumCommand;
             // визуализация содержимого памяти данных
             for ( int i = 0; i < VirtualMachine.VolumeOfMemory; i++ ) {
-                if ( lbData.Items[i] != vm[i].ToString() )
+                if ( (string)lbData.Items[i] != vm[i].ToString() )
                     lbData.Items[i] = vm[i].ToString();
             }
             // визуализация содержимого стека
