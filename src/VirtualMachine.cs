@@ -86,10 +86,8 @@ namespace VirtualMachine {
                 case "JNE":
                     {
                         try {
-                            string param = Regex.Split(fCommand[fNumCommand], @" ")[1];
-                            Type FCom = typeof(VirtualMachine);
-                            MethodInfo M = FCom.GetMethod(words[0]);
-                            M.Invoke(this, new object[] { int.Parse(param) });
+                            MethodInfo M = typeof(VirtualMachine).GetMethod(words[0]);
+                            M.Invoke(this, new object[] { int.Parse(words[1]) });
                         }
                         catch {
                             MessageBox.Show(String.Format
@@ -109,8 +107,7 @@ namespace VirtualMachine {
                 case "NOL":
                 case "NOP":
                     {
-                        Type FCom = typeof(VirtualMachine);
-                        MethodInfo M = FCom.GetMethod(words[0]);
+                        MethodInfo M = typeof(VirtualMachine).GetMethod(words[0]);
                         M.Invoke(this, null);
                     }
                     break; // конец case для команд без параметров
@@ -422,8 +419,7 @@ namespace VirtualMachine {
         public void NOT() {
             if ( fStak.Count > 0 ) {
                 fAccumulator = (int)fStak.Pop();
-                int res = -fAccumulator;
-                fStak.Push(res);
+                fStak.Push(-fAccumulator);
             }
             else {
                 MessageBox.Show(String.Format
