@@ -23,14 +23,14 @@ namespace VirtualMachine {
         private System.Windows.Forms.TextBox tbAccumulator;
         private System.Windows.Forms.Label label6;
         private System.Windows.Forms.MainMenu mainMenu1;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
-        private System.Windows.Forms.MenuItem menuItem4;
-        private System.Windows.Forms.MenuItem menuItem5;
-        private System.Windows.Forms.MenuItem menuItem6;
-        private System.Windows.Forms.MenuItem menuItem7;
-        private System.Windows.Forms.MenuItem menuItem8;
+        private System.Windows.Forms.MenuItem miFile;
+        private System.Windows.Forms.MenuItem miOpen;
+        private System.Windows.Forms.MenuItem miFileSeparator;
+        private System.Windows.Forms.MenuItem miExit;
+        private System.Windows.Forms.MenuItem miDebug;
+        private System.Windows.Forms.MenuItem miRun;
+        private System.Windows.Forms.MenuItem miDebugSeparator;
+        private System.Windows.Forms.MenuItem miStep;
         private System.Windows.Forms.OpenFileDialog ofd;
 
         // переменная для связи с классом VirtualMachine
@@ -73,14 +73,14 @@ namespace VirtualMachine {
             this.tbAccumulator = new System.Windows.Forms.TextBox();
             this.label6 = new System.Windows.Forms.Label();
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
-            this.menuItem5 = new System.Windows.Forms.MenuItem();
-            this.menuItem6 = new System.Windows.Forms.MenuItem();
-            this.menuItem7 = new System.Windows.Forms.MenuItem();
-            this.menuItem8 = new System.Windows.Forms.MenuItem();
+            this.miFile = new System.Windows.Forms.MenuItem();
+            this.miOpen = new System.Windows.Forms.MenuItem();
+            this.miFileSeparator = new System.Windows.Forms.MenuItem();
+            this.miExit = new System.Windows.Forms.MenuItem();
+            this.miDebug = new System.Windows.Forms.MenuItem();
+            this.miRun = new System.Windows.Forms.MenuItem();
+            this.miDebugSeparator = new System.Windows.Forms.MenuItem();
+            this.miStep = new System.Windows.Forms.MenuItem();
             this.ofd = new System.Windows.Forms.OpenFileDialog();
             this.SuspendLayout();
             // 
@@ -163,63 +163,63 @@ namespace VirtualMachine {
             // mainMenu1
             // 
             this.mainMenu1.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
-                                                                                        this.menuItem1,
-                                                                                        this.menuItem5} );
+                                                                                        this.miFile,
+                                                                                        this.miDebug} );
             // 
-            // menuItem1
+            // miFile
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
-                                                                                       this.menuItem2,
-                                                                                       this.menuItem3,
-                                                                                       this.menuItem4} );
-            this.menuItem1.Text = "&Файл";
+            this.miFile.Index = 0;
+            this.miFile.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
+                                                                                       this.miOpen,
+                                                                                       this.miFileSeparator,
+                                                                                       this.miExit} );
+            this.miFile.Text = "&Файл";
             // 
-            // menuItem2
+            // miOpen
             // 
-            this.menuItem2.Index = 0;
-            this.menuItem2.Shortcut = System.Windows.Forms.Shortcut.CtrlO;
-            this.menuItem2.Text = "&Открыть";
-            this.menuItem2.Click += new System.EventHandler( this.menuItem2_Click );
+            this.miOpen.Index = 0;
+            this.miOpen.Shortcut = System.Windows.Forms.Shortcut.CtrlO;
+            this.miOpen.Text = "&Открыть";
+            this.miOpen.Click += new System.EventHandler( this.miOpen_Click );
             // 
-            // menuItem3
+            // miFileSeparator
             // 
-            this.menuItem3.Index = 1;
-            this.menuItem3.Text = "-";
+            this.miFileSeparator.Index = 1;
+            this.miFileSeparator.Text = "-";
             // 
-            // menuItem4
+            // miExit
             // 
-            this.menuItem4.Index = 2;
-            this.menuItem4.Text = "В&ыход";
-            this.menuItem4.Click += new System.EventHandler( this.menuItem4_Click );
+            this.miExit.Index = 2;
+            this.miExit.Text = "В&ыход";
+            this.miExit.Click += new System.EventHandler( this.miExit_Click );
             // 
-            // menuItem5
+            // miDebug
             // 
-            this.menuItem5.Index = 1;
-            this.menuItem5.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
-                                                                                       this.menuItem6,
-                                                                                       this.menuItem7,
-                                                                                       this.menuItem8} );
-            this.menuItem5.Text = "О&тладка";
+            this.miDebug.Index = 1;
+            this.miDebug.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
+                                                                                       this.miRun,
+                                                                                       this.miDebugSeparator,
+                                                                                       this.miStep} );
+            this.miDebug.Text = "О&тладка";
             // 
-            // menuItem6
+            // miRun
             // 
-            this.menuItem6.Index = 0;
-            this.menuItem6.Shortcut = System.Windows.Forms.Shortcut.F5;
-            this.menuItem6.Text = "&Запустить";
-            this.menuItem6.Click += new System.EventHandler( this.menuItem6_Click );
+            this.miRun.Index = 0;
+            this.miRun.Shortcut = System.Windows.Forms.Shortcut.F5;
+            this.miRun.Text = "&Запустить";
+            this.miRun.Click += new System.EventHandler( this.miRun_Click );
             // 
-            // menuItem7
+            // miDebugSeparator
             // 
-            this.menuItem7.Index = 1;
-            this.menuItem7.Text = "-";
+            this.miDebugSeparator.Index = 1;
+            this.miDebugSeparator.Text = "-";
             // 
-            // menuItem8
+            // miStep
             // 
-            this.menuItem8.Index = 2;
-            this.menuItem8.Shortcut = System.Windows.Forms.Shortcut.F10;
-            this.menuItem8.Text = "&Выполнить шаг";
-            this.menuItem8.Click += new System.EventHandler( this.menuItem8_Click );
+            this.miStep.Index = 2;
+            this.miStep.Shortcut = System.Windows.Forms.Shortcut.F10;
+            this.miStep.Text = "&Выполнить шаг";
+            this.miStep.Click += new System.EventHandler( this.miStep_Click );
             // 
             // ofd
             // 
@@ -245,7 +245,7 @@ namespace VirtualMachine {
             this.Menu = this.mainMenu1;
             this.Name = "fmMain";
             this.Text = "Виртуальная машина";
-            this.Load += new System.EventHandler( this.Form1_Load );
+            this.Load += new System.EventHandler( this.fmMain_Load );
             this.Paint += new System.Windows.Forms.PaintEventHandler( this.fmMain_Paint );
             this.ResumeLayout( false );
 
@@ -259,7 +259,7 @@ namespace VirtualMachine {
             Application.Run(new fmMain());
         }
 
-        private void Form1_Load( object sender, EventArgs e ) {
+        private void fmMain_Load( object sender, EventArgs e ) {
             // показ всплывающих подсказок для некоторых областей
             // память команд
             ToolTip t = new ToolTip();
@@ -320,7 +320,7 @@ namespace VirtualMachine {
 
         }
 
-        private void menuItem6_Click( object sender, EventArgs e ) {
+        private void miRun_Click( object sender, EventArgs e ) {
             if ( lbCommand.Items.Count > 0 ) { // команды не пусты
                 // инициализация переменной vm
                 vm.ResetMachine();
@@ -334,12 +334,12 @@ namespace VirtualMachine {
             }
         }
 
-        private void menuItem4_Click( object sender, EventArgs e ) {
+        private void miExit_Click( object sender, EventArgs e ) {
             // выход из приложения
             this.Close();
         }
 
-        private void menuItem2_Click( object sender, EventArgs e ) {
+        private void miOpen_Click( object sender, EventArgs e ) {
             if ( ofd.ShowDialog() == DialogResult.OK ) {
                 // если файл существует
                 if ( (new FileInfo(ofd.FileName)).Exists ) {
@@ -395,7 +395,7 @@ namespace VirtualMachine {
             tbAccumulator.Text = vm.Accumulator.ToString();
         }
 
-        private void menuItem8_Click( object sender, EventArgs e ) {
+        private void miStep_Click( object sender, EventArgs e ) {
             if ( lbCommand.Items.Count > 0 ) { // команды не пусты
                 vm.DoCommand();
                 ShowVMStat();

@@ -39,7 +39,6 @@ namespace VirtualMachine {
             return (T)typeof(fmMain).GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
         }
 
-        // пункты меню: menuItem2 - Открыть, menuItem4 - Выход, menuItem6 - Запустить, menuItem8 - Выполнить шаг
         public void Click( string MenuItem, int Times = 1 ) {
             for ( int i = 0; i < Times; i++ ) {
                 Get<MenuItem>(MenuItem).PerformClick();
@@ -48,7 +47,7 @@ namespace VirtualMachine {
 
         public void OpenFile( string FileName ) {
             Get<OpenFileDialog>("ofd").FileName = FileName;
-            Click("menuItem2");
+            Click("miOpen");
         }
 
         // записывает программу в файл .cod и открывает его
@@ -110,11 +109,11 @@ namespace VirtualMachine {
         public void StepRunsOneCommandAndShowsState() {
             using ( Window w = new Window() ) {
                 w.Open("LIT 7", "STO 2", "NOP");
-                w.Click("menuItem8");
+                w.Click("miStep");
                 Assert.Equal("1", w.Text("tbRegOfCommand"));
                 Assert.Equal(1, w.Get<ListBox>("lbCommand").SelectedIndex);
                 Assert.Equal(new[] { "7" }, w.Items("lbStack"));
-                w.Click("menuItem8");
+                w.Click("miStep");
                 Assert.Equal("7", w.Items("lbData")[2]);
                 Assert.Empty(w.Items("lbStack"));
                 Assert.Empty(w.Messages);
@@ -125,8 +124,8 @@ namespace VirtualMachine {
         public void RunResetsAndRunsExampleToItsEnd() {
             using ( Window w = new Window() ) {
                 w.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../examples/sum.cod"));
-                w.Click("menuItem8", 2);
-                w.Click("menuItem6");
+                w.Click("miStep", 2);
+                w.Click("miRun");
                 Assert.Equal(new[] { Done }, w.Messages);
                 Assert.Equal("5", w.Items("lbData")[0]);
                 Assert.Equal("3", w.Text("tbAccumulator"));
@@ -138,7 +137,7 @@ namespace VirtualMachine {
         [Fact]
         public void ExitClosesWindow() {
             using ( Window w = new Window() ) {
-                w.Click("menuItem4");
+                w.Click("miExit");
                 Assert.True(w.Form.IsDisposed);
             }
         }
@@ -147,7 +146,7 @@ namespace VirtualMachine {
         public void MemoryCommands() {
             using ( Window w = new Window() ) {
                 w.Open("LIT 5", "STO 3", "LOAD 3", "LIT -2");
-                w.Click("menuItem6");
+                w.Click("miRun");
                 Assert.Equal("5", w.Items("lbData")[3]);
                 Assert.Equal(new[] { "-2", "5" }, w.Items("lbStack"));
             }
@@ -158,7 +157,7 @@ namespace VirtualMachine {
             using ( Window w = new Window() ) {
                 w.Open("LIT 9", "LIT 0", "DIV", "LIT 7", "LIT 2", "SUB", "STO 0", "LIT 7", "LIT 2", "DIV", "STO 1",
                     "LIT 3", "LIT 4", "MUL", "STO 2", "LIT 3", "LIT 4", "ADD", "STO 3");
-                w.Click("menuItem6");
+                w.Click("miRun");
                 Assert.Equal(new[] { "5", "3", "12", "7" }, w.Items("lbData").Take(4));
                 Assert.Equal("4", w.Text("tbAccumulator"));
                 Assert.Equal(new[] { "Деление на ноль в строке 2!", Done }, w.Messages);
@@ -171,7 +170,7 @@ namespace VirtualMachine {
                 w.Open("LIT 1", "LIT -1", "XOR", "STO 0", "LIT 1", "LIT 1", "XOR", "STO 1",
                     "LIT 0", "LIT 1", "XOR", "STO 2", "LIT 1", "LIT -1", "AND", "STO 3",
                     "LIT 1", "LIT -1", "OR", "STO 4", "LIT 1", "NOT", "STO 5", "LIT 1", "NOL", "NOP");
-                w.Click("menuItem6");
+                w.Click("miRun");
                 Assert.Equal(new[] { "1", "-1", "1", "-1", "1", "-1" }, w.Items("lbData").Take(6));
                 Assert.Equal(new[] { "0", "1" }, w.Items("lbStack"));
                 Assert.Equal(new[] { Done }, w.Messages);
@@ -182,7 +181,7 @@ namespace VirtualMachine {
         static string Jump( string Command, int Below, int Top ) {
             using ( Window w = new Window() ) {
                 w.Open("LIT " + Below, "LIT " + Top, Command + " 4", "NOP", "NOP");
-                w.Click("menuItem8", 3);
+                w.Click("miStep", 3);
                 Assert.Empty(w.Items("lbStack"));
                 return w.Text("tbRegOfCommand");
             }
@@ -192,9 +191,9 @@ namespace VirtualMachine {
         public void ControlCommands() {
             using ( Window w = new Window() ) {
                 w.Open("JMP 2", "LIT 1", "NOP");
-                w.Click("menuItem8");
+                w.Click("miStep");
                 Assert.Equal("2", w.Text("tbRegOfCommand"));
-                w.Click("menuItem8");
+                w.Click("miStep");
                 Assert.Empty(w.Items("lbStack"));
                 Assert.Equal(new[] { Done }, w.Messages);
             }
@@ -210,7 +209,7 @@ namespace VirtualMachine {
         public void DiagnosticsNameLineAndRunGoesOn() {
             using ( Window w = new Window() ) {
                 w.Open("FOO", "LIT", "LIT x", "LIT 1", "ADD", "JMP 9", "STO 0");
-                w.Click("menuItem6");
+                w.Click("miRun");
                 Assert.Equal(new[] {
                     "Неизвестная команда: FOO",
                     "Отсутствует или неправильный параметр в строке 1 у команды LIT",
@@ -226,7 +225,7 @@ namespace VirtualMachine {
         public void ErrorPathsOfOperandsParametersAndJumps() {
             using ( Window w = new Window() ) {
                 w.Open("STO 0", "NOT", "LIT 2", "JEQ 0", "LOAD 128", "NOT", "LIT -2", "JEQ 9");
-                w.Click("menuItem6");
+                w.Click("miRun");
                 Assert.Equal(new[] {
                     "Отсутствует или неправильный параметр в строке 0 у команды STO",
                     "Недостаточно операндов в стеке для выполнения команды в строке 1!",
