@@ -327,7 +327,7 @@ namespace VirtualMachine {
                 // выполнение всех команд
                 do {
                     vm.DoCommand();
-                    // визуализация состояния АЦП
+                    // визуализация состояния виртуальной машины
                     ShowVMStat();
                 }
                 while ( vm.NumCommand != 0 );
@@ -357,7 +357,7 @@ namespace VirtualMachine {
                     // создание объекта класса VirtualMachine
                     vm = new VirtualMachine(q);
 
-                    // визуализация состояния АЦП
+                    // визуализация содержимого регистра команд
                     tbRegOfCommand.Text = vm.NumCommand.ToString();
 
                     // визуализация содержимого памяти данных
