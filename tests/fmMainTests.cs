@@ -93,7 +93,7 @@ namespace VirtualMachine {
             using ( Window w = new Window() ) {
                 w.Open("LIT 1", "NOP");
                 Assert.Equal(new[] { "LIT 1", "NOP" }, w.Items("lbCommand"));
-                Assert.Equal(Enumerable.Repeat("0", 128), w.Items("lbData"));
+                Assert.Equal(Enumerable.Repeat("0", VirtualMachine.VolumeOfMemory), w.Items("lbData"));
                 Assert.Equal("0", w.Text("tbRegOfCommand"));
 
                 // файл пропадает после того, как выбран в диалоге
